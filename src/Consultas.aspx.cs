@@ -237,7 +237,7 @@ namespace HelpDesck
 
         public static string UsuarioMysql = "calnenor_user";
         public static string ClaveMysql = "YOUR_DB_PASSWORD";
-        public static string ServerMysql = "203.0.113.10";
+        public static string ServerMysql = System.Web.Configuration.WebConfigurationManager.AppSettings["ServerMysql"] ?? "203.0.113.10";
         public static string BdMysql = "calnenor_helpdesk";
     }
 }

@@ -1,0 +1,86 @@
+using System.Diagnostics;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace HelpDesck.Tests;
+
+// Habla HTTP con el sitio que sirve ./start.sh como lo haría un navegador: guarda las cookies
+// y la página actual, y hace postbacks con sus campos ocultos (__VIEWSTATE, __EVENTVALIDATION...).
+public class Navegador
+{
+    readonly HttpClient http = new(new HttpClientHandler { CookieContainer = new CookieContainer() })
+    {
+        BaseAddress = new Uri("http://127.0.0.1:8080/")
+    };
+
+    public string Url { get; private set; } = "";
+    public string Html { get; private set; } = "";
+
+    public string Get(string pagina) => Recibir(http.GetAsync(pagina).Result);
+
+    // Postback a la página actual con sus campos ocultos más los dados; archivo: (control, nombre, contenido).
+    // ajax: como lo envía un UpdatePanel (la respuesta es el delta de ASP.NET AJAX).
+    public string Post(Dictionary<string, string> campos, (string control, string nombre, string contenido)? archivo = null, bool ajax = false)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\""))
+            if (!campos.ContainsKey(m.Groups[1].Value))
+                form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
+        foreach (var c in campos)
+            form.Add(new StringContent(c.Value), c.Key);
+        if (archivo is var (control, nombre, contenido))
+            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(contenido)), control, nombre);
+        if (ajax)
+        {
+            form.Add(new StringContent("true"), "__ASYNCPOST");
+            form.Headers.Add("X-MicrosoftAjax", "Delta=true");
+        }
+        return Recibir(http.PostAsync(Url, form).Result);
+    }
+
+    // Postback de un control que se envía con __doPostBack (LinkButton, paginado, HtmlButton).
+    public string Evento(string control, string argumento = "") =>
+        Post(new() { ["__EVENTTARGET"] = control, ["__EVENTARGUMENT"] = argumento });
+
+    string Recibir(HttpResponseMessage respuesta)
+    {
+        Url = respuesta.RequestMessage!.RequestUri!.ToString();
+        Html = WebUtility.HtmlDecode(respuesta.Content.ReadAsStringAsync().Result);
+        return Html;
+    }
+
+    public static string NuevoDni() => Random.Shared.Next(10000000, 100000000).ToString();
+
+    // Registra un usuario por Registro.aspx; devuelve el mensaje de la página.
+    public string Registrar(string dni, string nombre = "Ana Quispe", string clave = "12345", string correo = "ana@salud.pe", string ipress = "HOSPITAL REGIONAL")
+    {
+        Get("Registro.aspx");
+        return Post(new()
+        {
+            ["__EVENTTARGET"] = "btnRegistrarSubmit", ["txtDni"] = dni, ["txtNombre"] = nombre, ["txtCelular"] = "987654321",
+            ["ddlIpress"] = ipress, ["ddlCondicion"] = "Nombrado", ["ddlNivel"] = "I-2", ["txtPassword"] = clave, ["txtCorreo"] = correo
+        });
+    }
+
+    public string IniciarSesion(string dni, string clave = "12345", bool monitor = false)
+    {
+        Get("Login.aspx");
+        var campos = new Dictionary<string, string> { ["txtDni"] = dni, ["txtPassword"] = clave, ["btnIngresar"] = "Ingresar" };
+        if (monitor) campos["chkMonitor"] = "on";
+        return Post(campos);
+    }
+
+    // Un usuario nuevo con la sesión iniciada; monitor: lo hace Monitor como indica el README.
+    public static Navegador ConSesion(out string dni, bool monitor = false)
+    {
+        var navegador = new Navegador();
+        dni = NuevoDni();
+        navegador.Registrar(dni);
+        if (monitor)
+            Process.Start("mariadb", ["calnenor_helpdesk", "-e", $"UPDATE tb_usuarios SET dite = 1 WHERE dni = '{dni}'"])!.WaitForExit();
+        navegador.IniciarSesion(dni, monitor: monitor);
+        navegador.Get("listado.aspx");
+        return navegador;
+    }
+}
