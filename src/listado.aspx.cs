@@ -29,11 +29,12 @@ namespace HelpDesck
                 return;
             }
 
+            esDite = Convert.ToInt32(Session["UsuarioDite"]);
+
             if (!IsPostBack)
             {
                 // Obtener el usuario de la sesión para la consulta
                 dniUsuario = Session["UsuarioDni"].ToString();
-                esDite = Convert.ToInt32(Session["UsuarioDite"]);
 
                 // Mostrar el nombre real del usuario en el encabezado
                 if (Session["UsuarioNombre"] != null)
@@ -373,7 +374,7 @@ namespace HelpDesck
                 }
                 
                 // Eliminar respuestas asociadas a la consulta
-                string queryRespuestas = @"DELETE FROM tb_respuestas WHERE id = @ID";
+                string queryRespuestas = @"DELETE FROM tb_respuestas WHERE id = @ID AND NOT EXISTS (SELECT 1 FROM tb_registros WHERE id = @ID)";
                 using (MySqlCommand cmdRespuestas = new MySqlCommand(queryRespuestas, con))
                 {
                     cmdRespuestas.Parameters.AddWithValue("@ID", idConsulta);

@@ -3,6 +3,8 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace HelpDesck.Tests;
 
 // Habla HTTP con el sitio que sirve ./start.sh como lo haría un navegador: guarda las cookies
@@ -70,6 +72,23 @@ public class Navegador
         if (monitor) campos["chkMonitor"] = "on";
         return Post(campos);
     }
+
+    // Hace una consulta desde el modal de listado.aspx; devuelve su id, de la fila que muestra el texto.
+    public string Preguntar(string texto, (string, string, string)? archivo = null)
+    {
+        Post(new() { ["ddlTipoPregunta"] = "Reportes", ["txtObservacion"] = texto, ["btnGuardar"] = "Enviar consulta" }, archivo);
+        return Regex.Match(Fila(texto), @"Consultas\.aspx\?id=(\d+)").Groups[1].Value;
+    }
+
+    // Responde una consulta desde Consultas.aspx; devuelve la página.
+    public string Responder(string id, string texto, (string, string, string)? archivo = null)
+    {
+        Get($"Consultas.aspx?id={id}");
+        return Post(new() { ["txtRespuestaTexto"] = texto, ["btnGuardarRespuesta"] = "Enviar respuesta" }, archivo);
+    }
+
+    // La fila de la grilla de la página actual que contiene el texto ("" si no está).
+    public string Fila(string texto) => Regex.Match(Html, $@"<tr>((?!</tr>)[\s\S])*{Regex.Escape(texto)}[\s\S]*?</tr>").Value;
 
     // Un usuario nuevo con la sesión iniciada; monitor: lo hace Monitor como indica el README.
     public static Navegador ConSesion(out string dni, bool monitor = false)
