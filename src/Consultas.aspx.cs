@@ -78,7 +78,7 @@ namespace HelpDesck
             }
 
             // Validar si el usuario actual es de tipo 1 para ocultar el botón de cierre
-            if (Session["UsuarioCalnenor"] != null && Convert.ToInt32(Session["UsuarioCalnenor"]) == 1)
+            if (Session["UsuarioDite"] != null && Convert.ToInt32(Session["UsuarioDite"]) == 1)
             {
                 btnCerrarPregunta.Visible = false;
             }
