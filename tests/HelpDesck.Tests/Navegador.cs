@@ -26,7 +26,7 @@ public class Navegador
     public string Post(Dictionary<string, string> campos, (string control, string nombre, string contenido)? archivo = null, bool ajax = false)
     {
         var form = new MultipartFormDataContent();
-        foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\""))
+        foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\"[^>]*name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\""))
             if (!campos.ContainsKey(m.Groups[1].Value))
                 form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
         foreach (var c in campos)
