@@ -45,9 +45,9 @@ namespace HelpDesck
                 {
                     Response.Redirect("listado.aspx");
                 }
-            }
 
-            this.DataBind();
+                this.DataBind();
+            }
         }
 
         private void CargarConsultaOriginal(int idConsulta)
@@ -133,6 +133,7 @@ namespace HelpDesck
         {
             int idConsulta;
             if (!int.TryParse(hfConsultaId.Value, out idConsulta)) return;
+            if (Session["UsuarioDni"] == null) { Response.Redirect("Login.aspx"); return; }
             string dniActivos = Session["UsuarioDni"] != null ? Session["UsuarioDni"].ToString() : "";
             string textoRespuesta = txtRespuestaTexto.Text.Trim();
             string nombreArchivoServidor = "";
@@ -168,8 +169,8 @@ namespace HelpDesck
                 using (MySqlConnection conn = new MySqlConnection(cadenaconexion))
                 {
                     conn.Open();
-                    // 1. Insertar en la tabla tb_respuestas
-                    string insertResp = "INSERT INTO tb_respuestas (id, dni, fecha, hora, respuestas, archivo) VALUES (@ID, @DNI, @Fecha, @Hora, @Respuestas, @Archivo)";
+                    // 1. Insertar en la tabla tb_respuestas (solo si la consulta no está atendida)
+                    string insertResp = "INSERT INTO tb_respuestas (id, dni, fecha, hora, respuestas, archivo) SELECT @ID, @DNI, @Fecha, @Hora, @Respuestas, @Archivo FROM tb_registros WHERE id = @ID AND estado <> 3";
                     using (MySqlCommand cmdResp = new MySqlCommand(insertResp, conn))
                     {
                         cmdResp.Parameters.AddWithValue("@ID", idConsulta);
@@ -178,7 +179,7 @@ namespace HelpDesck
                         cmdResp.Parameters.AddWithValue("@Hora", DateTime.Now.ToString("HH:mm:ss"));
                         cmdResp.Parameters.AddWithValue("@Respuestas", textoRespuesta);
                         cmdResp.Parameters.AddWithValue("@Archivo", nombreArchivoServidor);
-                        cmdResp.ExecuteNonQuery();
+                        if (cmdResp.ExecuteNonQuery() == 0) { BloquearModoLectura(); return; }
                     }
 
                     // 2. Actualizar el estado de la consulta a 1 (Respondida)
@@ -207,17 +208,21 @@ namespace HelpDesck
         {
             int idConsulta;
             if (!int.TryParse(hfConsultaId.Value, out idConsulta)) return;
+            if (Session["UsuarioDni"] == null) { Response.Redirect("Login.aspx"); return; }
+            // Solo quien hizo la consulta la cierra; un Monitor (tipo 1) no tiene el botón de cierre
+            if (Convert.ToInt32(Session["UsuarioDite"]) == 1) return;
 
             try
             {
                 using (MySqlConnection conn = new MySqlConnection(cadenaconexion))
                 {
                     conn.Open();
-                    string queryUpdate = "UPDATE tb_registros SET estado = 3 WHERE id = @ID";
+                    string queryUpdate = "UPDATE tb_registros SET estado = 3 WHERE id = @ID AND dni = @DNI";
                     using (MySqlCommand cmd = new MySqlCommand(queryUpdate, conn))
                     {
                         cmd.Parameters.AddWithValue("@ID", idConsulta);
-                        cmd.ExecuteNonQuery();
+                        cmd.Parameters.AddWithValue("@DNI", Session["UsuarioDni"].ToString());
+                        if (cmd.ExecuteNonQuery() == 0) return;
                     }
                 }
                 lblMensajeRespuesta.Text = "La consulta ha sido marcada como ATENDIDA (Estado 3).";
@@ -239,5 +244,20 @@ namespace HelpDesck
         public static string ClaveMysql = "YOUR_DB_PASSWORD";
         public static string ServerMysql = System.Web.Configuration.WebConfigurationManager.AppSettings["ServerMysql"] ?? "203.0.113.10";
         public static string BdMysql = "calnenor_helpdesk";
+
+        // Contraseñas: se guarda "sal:hash" (PBKDF2), nunca la contraseña en texto plano
+        public static string CifrarClave(string clave)
+        {
+            using (var pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(clave, 8, 10000))
+                return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(20));
+        }
+
+        public static bool ClaveCorrecta(string clave, string guardada)
+        {
+            string[] partes = guardada.Split(':');
+            if (partes.Length != 2) return false;
+            using (var pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(clave, Convert.FromBase64String(partes[0]), 10000))
+                return Convert.ToBase64String(pbkdf2.GetBytes(20)) == partes[1];
+        }
     }
 }

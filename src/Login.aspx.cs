@@ -45,21 +45,20 @@ namespace HelpDesck
                     string consulta = "";
                     if (esAdministrador)
                     {
-                        consulta = "SELECT dni, nombre, dite FROM tb_usuarios WHERE dni = @DNI AND password = @Password AND dite = 1";
+                        consulta = "SELECT dni, nombre, dite, password FROM tb_usuarios WHERE dni = @DNI AND dite = 1";
                     }
                     else 
                     {
-                        consulta = "SELECT dni, nombre, dite FROM tb_usuarios WHERE dni = @DNI AND password = @Password and dite = 0";
+                        consulta = "SELECT dni, nombre, dite, password FROM tb_usuarios WHERE dni = @DNI and dite = 0";
                     }
 
                     using (MySqlCommand command = new MySqlCommand(consulta, mConexion))
                     {
                         command.Parameters.AddWithValue("@DNI", dni);
-                        command.Parameters.AddWithValue("@Password", password);
 
                         using (MySqlDataReader dr = command.ExecuteReader())
                         {
-                            if (dr.Read())
+                            if (dr.Read() && variablepublica.ClaveCorrecta(password, dr["password"].ToString()))
                             {
                                 string nombreCompleto = dr["nombre"].ToString().ToUpper();
                                 string horaIngreso = DateTime.Now.ToString("hh:mm:ss tt");

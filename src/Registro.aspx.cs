@@ -153,7 +153,7 @@ namespace HelpDesck
                         command.Parameters.AddWithValue("@ipress", ipress);
                         command.Parameters.AddWithValue("@condicion", condicion);
                         command.Parameters.AddWithValue("@nivel", nivel);
-                        command.Parameters.AddWithValue("@password", password);
+                        command.Parameters.AddWithValue("@password", variablepublica.CifrarClave(password));
                         command.Parameters.AddWithValue("@correo", correo);
 
                         command.ExecuteNonQuery();

@@ -188,6 +188,7 @@ namespace HelpDesck
                 lblMensajeModal.Text = "Error al registrar: " + ex.Message;
                 lblMensajeModal.Style["color"] = "#dc3545";
                 ClientScript.RegisterStartupScript(this.GetType(), "Pop", "openModal();", true);
+                return;
             }
 
             txtObservacion.Text = "";

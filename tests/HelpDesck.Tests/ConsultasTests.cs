@@ -44,14 +44,41 @@ public class ConsultasTests
         Assert.Contains("Respuesta enviada con éxito.", usuario.Responder(id, "Ya lo resolví."));
         usuario.Post(new() { ["btnCerrarPregunta"] = "Marcar como atendida (cerrar consulta)" });
         Assert.Contains("La consulta ha sido marcada como ATENDIDA (Estado 3).", usuario.Html);
+        Assert.Contains("Ya lo resolví.", usuario.Html);
+        // El formulario sigue en la página, pero la respuesta ya no se guarda ni reabre la consulta
+        usuario.Post(new() { ["txtRespuestaTexto"] = "otra respuesta", ["btnGuardarRespuesta"] = "Enviar respuesta" });
+        Assert.Contains("Esta consulta fue cerrada (Atendida).", usuario.Html);
 
         usuario.Get("listado.aspx");
         Assert.Contains("<td>3</td>", usuario.Fila("consulta a cerrar"));
         var pagina = usuario.Get($"Consultas.aspx?id={id}");
         Assert.Contains("Esta consulta fue cerrada (Atendida).", pagina);
         Assert.Contains("Ya lo resolví.", pagina);
+        Assert.DoesNotContain("otra respuesta", pagina);
         Assert.DoesNotContain("txtRespuestaTexto", pagina);
         Assert.DoesNotContain("btnCerrarPregunta", pagina);
+    }
+
+    [Fact]
+    public void OtroUsuarioNoLaCierraYSinSesionNoSeCierraNiSeResponde()
+    {
+        var usuario = Navegador.ConSesion(out _);
+        var id = usuario.Preguntar("consulta ajena");
+        var otro = Navegador.ConSesion(out _);
+        otro.Get($"Consultas.aspx?id={id}");
+        otro.Post(new() { ["btnCerrarPregunta"] = "Marcar como atendida (cerrar consulta)" });
+        Assert.DoesNotContain("marcada como ATENDIDA", otro.Html);
+
+        var visitante = new Navegador();
+        visitante.Get($"Consultas.aspx?id={id}");
+        visitante.Post(new() { ["btnCerrarPregunta"] = "Marcar como atendida (cerrar consulta)" });
+        Assert.EndsWith("Login.aspx", visitante.Url);
+        visitante.Responder(id, "respuesta sin usuario");
+        Assert.EndsWith("Login.aspx", visitante.Url);
+
+        usuario.Get("listado.aspx");
+        Assert.Contains("<td>0</td>", usuario.Fila("consulta ajena"));
+        Assert.DoesNotContain("respuesta sin usuario", usuario.Get($"Consultas.aspx?id={id}"));
     }
 
     [Fact]

@@ -37,6 +37,9 @@ public class ListadoTests
         navegador.Post(new() { ["txtObservacion"] = "sin tipo", ["btnGuardar"] = "Enviar consulta" });
         Assert.Contains("Por favor seleccione un tipo de pregunta.", navegador.Html);
         Assert.Contains("openModal();", navegador.Html);
+        // Un texto más largo que la columna: el error de la base se muestra en el modal
+        navegador.Post(new() { ["ddlTipoPregunta"] = "Reportes", ["txtObservacion"] = new string('a', 70000), ["btnGuardar"] = "Enviar consulta" });
+        Assert.Contains("Error al registrar:", navegador.Html);
 
         navegador.Preguntar("consulta con archivo", ("fuArchivo", "captura.txt", "contenido adjunto"));
         var enlace = Regex.Match(navegador.Fila("consulta con archivo"), @"href=""(uploads/\d{14}_captura\.txt)""").Groups[1].Value;

@@ -97,9 +97,18 @@ public class Navegador
         dni = NuevoDni();
         navegador.Registrar(dni);
         if (monitor)
-            Process.Start("mariadb", ["calnenor_helpdesk", "-e", $"UPDATE tb_usuarios SET dite = 1 WHERE dni = '{dni}'"])!.WaitForExit();
+            Sql($"UPDATE tb_usuarios SET dite = 1 WHERE dni = '{dni}'");
         navegador.IniciarSesion(dni, monitor: monitor);
         navegador.Get("listado.aspx");
         return navegador;
+    }
+
+    // Ejecuta SQL en la base con el cliente mariadb, como un administrador; devuelve lo que imprime.
+    public static string Sql(string consulta)
+    {
+        var proceso = Process.Start(new ProcessStartInfo("mariadb", ["-N", "calnenor_helpdesk", "-e", consulta]) { RedirectStandardOutput = true })!;
+        var salida = proceso.StandardOutput.ReadToEnd().Trim();
+        proceso.WaitForExit();
+        return salida;
     }
 }

@@ -11,7 +11,9 @@ public class RegistroLoginTests
         Assert.Contains("Nombrado", pagina);
         Assert.Contains("I-2", pagina);
 
-        Assert.Contains("¡Usuario registrado exitosamente!", navegador.Registrar(Navegador.NuevoDni()));
+        var dni = Navegador.NuevoDni();
+        Assert.Contains("¡Usuario registrado exitosamente!", navegador.Registrar(dni));
+        Assert.NotEqual("12345", Navegador.Sql($"SELECT password FROM tb_usuarios WHERE dni = '{dni}'"));
     }
 
     [Theory]
