@@ -134,7 +134,7 @@ namespace HelpDesck
             int idConsulta;
             if (!int.TryParse(hfConsultaId.Value, out idConsulta)) return;
             if (Session["UsuarioDni"] == null) { Response.Redirect("Login.aspx"); return; }
-            string dniActivos = Session["UsuarioDni"] != null ? Session["UsuarioDni"].ToString() : "";
+            string dniActivos = Session["UsuarioDni"].ToString();
             string textoRespuesta = txtRespuestaTexto.Text.Trim();
             string nombreArchivoServidor = "";
 
