@@ -27,7 +27,7 @@ namespace HelpDesck
         {
             string dni = txtDni.Text.Trim();
             string password = txtPassword.Text.Trim();
-            bool esAdministrador = chkMonitor.Checked;
+            bool esMonitor = chkMonitor.Checked;
 
             if (string.IsNullOrEmpty(dni) || string.IsNullOrEmpty(password))
             {
@@ -43,7 +43,7 @@ namespace HelpDesck
                     mConexion.Open();
 
                     string consulta = "";
-                    if (esAdministrador)
+                    if (esMonitor)
                     {
                         consulta = "SELECT dni, nombre, dite, password FROM tb_usuarios WHERE dni = @DNI AND dite = 1";
                     }
@@ -62,12 +62,12 @@ namespace HelpDesck
                             {
                                 string nombreCompleto = dr["nombre"].ToString().ToUpper();
                                 string horaIngreso = DateTime.Now.ToString("hh:mm:ss tt");
-                                int esDit = Convert.ToInt32(dr["dite"]);
+                                int esDite = Convert.ToInt32(dr["dite"]);
 
                                 Session["UsuarioDni"] = dni;
                                 Session["UsuarioNombre"] = nombreCompleto;
                                 Session["HoraIngreso"] = horaIngreso;
-                                Session["UsuarioDite"] = esDit;
+                                Session["UsuarioDite"] = esDite;
 
                                 lblMensaje.Visible = false;
 
@@ -80,7 +80,7 @@ namespace HelpDesck
                             }
                             else
                             {
-                                if (esAdministrador)
+                                if (esMonitor)
                                 {
                                     lblMensaje.Text = "Credenciales incorrectas o el usuario no tiene permisos de Monitor.";
                                 }
