@@ -134,7 +134,7 @@ namespace HelpDesck
             int idConsulta;
             if (!int.TryParse(hfConsultaId.Value, out idConsulta)) return;
             if (Session["UsuarioDni"] == null) { Response.Redirect("Login.aspx"); return; }
-            string dniActivos = Session["UsuarioDni"].ToString();
+            string dniUsuario = Session["UsuarioDni"].ToString();
             string textoRespuesta = txtRespuestaTexto.Text.Trim();
             string nombreArchivoServidor = "";
 
@@ -174,7 +174,7 @@ namespace HelpDesck
                     using (MySqlCommand cmdResp = new MySqlCommand(insertResp, conn))
                     {
                         cmdResp.Parameters.AddWithValue("@ID", idConsulta);
-                        cmdResp.Parameters.AddWithValue("@DNI", dniActivos);
+                        cmdResp.Parameters.AddWithValue("@DNI", dniUsuario);
                         cmdResp.Parameters.AddWithValue("@Fecha", DateTime.Now.ToString("yyyy-MM-dd"));
                         cmdResp.Parameters.AddWithValue("@Hora", DateTime.Now.ToString("HH:mm:ss"));
                         cmdResp.Parameters.AddWithValue("@Respuestas", textoRespuesta);
