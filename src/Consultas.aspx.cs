@@ -246,18 +246,21 @@ namespace HelpDesck
         public static string BdMysql = "calnenor_helpdesk";
 
         // Contraseñas: se guarda "sal:hash" (PBKDF2), nunca la contraseña en texto plano
+        const int IteracionesClave = 10000;
+        const int BytesHashClave = 20;
+
         public static string CifrarClave(string clave)
         {
-            using (var pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(clave, 8, 10000))
-                return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(20));
+            using (var pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(clave, 8, IteracionesClave))
+                return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(BytesHashClave));
         }
 
         public static bool ClaveCorrecta(string clave, string guardada)
         {
             string[] partes = guardada.Split(':');
             if (partes.Length != 2) return false;
-            using (var pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(clave, Convert.FromBase64String(partes[0]), 10000))
-                return Convert.ToBase64String(pbkdf2.GetBytes(20)) == partes[1];
+            using (var pbkdf2 = new System.Security.Cryptography.Rfc2898DeriveBytes(clave, Convert.FromBase64String(partes[0]), IteracionesClave))
+                return Convert.ToBase64String(pbkdf2.GetBytes(BytesHashClave)) == partes[1];
         }
     }
 }
